@@ -222,12 +222,13 @@ namespace Telbetec.FlexyMiniRegister
 
             ecr = new CCommLib();
             eGRetVal retVal = ecr.Initialize("SK");
-            // If initialization fails, the library's error text is shown and the application is
-            // asked to exit.
+            // If initialization fails, the library's error text is shown, the application is
+            // asked to exit and loading stops.
             if (ecr.GetErrorLevel(retVal) != eGRetVal.NoError)
             {
                 DisplayError(retVal);
                 Application.Exit();
+                return;
             }
 
             InitialiseCashRegisters();
