@@ -29,7 +29,7 @@ namespace Telbetec.FlexyMiniRegister
     {
         /// <summary>
         /// These values are indexes into customerTypeComboBox in the order of its items. They are
-        /// used as switch cases by both SendAdvnacedCommands and ValidateCustomerNumber, so
+        /// used as switch cases by both SendAdvancedCommands and ValidateCustomerNumber, so
         /// reordering the combo items would change which command and pattern is used.
         /// </summary>
         private const int customerTypeIco = 0;
@@ -653,7 +653,7 @@ namespace Telbetec.FlexyMiniRegister
 
                             previousReceiptReferenceId = GetReceiptInfo(@"FiscalInfo\Reference_ID");
                             saleState = SaleState.Items;
-                            SendAdvnacedCommands(customerEnabled, paragonEnabled);
+                            SendAdvancedCommands(customerEnabled, paragonEnabled);
                         }
 
                         // A normal item uses SI. A returnable container uses RC when bought back
@@ -718,7 +718,7 @@ namespace Telbetec.FlexyMiniRegister
         /// "12\t&lt;8 digits&gt;\t1405" for 14:05. The customer line is the type code, a tab and
         /// the identifier.
         /// </summary>
-        private void SendAdvnacedCommands(bool customerEnabled, bool paragonEnabled)
+        private void SendAdvancedCommands(bool customerEnabled, bool paragonEnabled)
         {
             if (paragonEnabled)
             {
