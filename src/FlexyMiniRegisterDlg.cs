@@ -432,13 +432,11 @@ namespace Telbetec.FlexyMiniRegister
         }
 
         /// <summary>
-        /// The result of Disconnect is ignored, and the attribute silences the unused-local warning
-        /// for `res`.
+        /// The result of Disconnect is ignored.
         /// </summary>
-        [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId="res")]
         private void Disconnect()
         {
-            int res = ecr.Disconnect();
+            ecr.Disconnect();
         }
 
         /// <summary>
@@ -485,10 +483,9 @@ namespace Telbetec.FlexyMiniRegister
         /// Called from finally blocks, so it runs even after a failed command. Its result is
         /// discarded so that it cannot hide the original exception.
         /// </summary>
-        [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId="res")]
         private void CloseReceipt()
         {
-            eGRetVal res = ecr.CloseReceipt();
+            ecr.CloseReceipt();
         }
 
         /// <summary>
